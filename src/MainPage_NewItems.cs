@@ -27,7 +27,7 @@ namespace SubYab
 		};
 
 
-		private class LatestSubtitle
+		internal class LatestSubtitle
 		{
 			public string Number { get; set; }
 			public string Alternative { get; set; }

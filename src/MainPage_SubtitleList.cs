@@ -35,6 +35,7 @@ namespace SubYab
             {
                 setDefaultAddress = AppDomain.CurrentDomain.BaseDirectory;
             }
+            txtSavingAddress.Text = setDefaultAddress;
 
             txtDownloadTimer.Tick += TxtDownloadTimer_Tick;
             // The timer is created enabled, so it is stopped until a save shows the notice.
@@ -73,11 +74,11 @@ namespace SubYab
                         client.DownloadProgressChanged += Client_DownloadProgressChanged;
                     }
                     else
-                        WPFMessageBox.Show("پیدا نشد!", 200, 350);
+                        this.Dispatcher.Invoke(() => WPFMessageBox.Show("پیدا نشد!", 200, 350));
                 }
                 catch
                 {
-                    WPFMessageBox.Show("دانلود نشد!", 200, 350);
+                    this.Dispatcher.Invoke(() => WPFMessageBox.Show("دانلود نشد!", 200, 350));
                     //Every error here, it's going to be catched.
                 }
             }
@@ -102,11 +103,11 @@ namespace SubYab
                         client.DownloadProgressChanged += Client_DownloadProgressChanged;
                     }
                     else
-                        WPFMessageBox.Show("پیدا نشد!", 200, 350);
+                        this.Dispatcher.Invoke(() => WPFMessageBox.Show("پیدا نشد!", 200, 350));
                 }
                 catch
                 {
-                    WPFMessageBox.Show("دانلود نشد!", 200, 350);
+                    this.Dispatcher.Invoke(() => WPFMessageBox.Show("دانلود نشد!", 200, 350));
                     //Every error here, it's going to be catched.
                 }
             }
@@ -129,13 +130,12 @@ namespace SubYab
             bytes = e.Result;
             this.Dispatcher.Invoke(() =>
             {
-                // InitialDirectory uses the folder read at construction, so a folder saved to the
-                // registry takes effect only on a new page.
+                // Opens at the folder last chosen or saved to, which txtSavingAddress shows.
                 Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog
                 {
                     Title = "ذخیره زیرنویس",
                     Filter = "Compressed Files |*.zip",
-                    InitialDirectory = setDefaultAddress,
+                    InitialDirectory = txtSavingAddress.Text,
                     FileName = "SubYab_Download_" + down_subs_name.ToString(),
                     FilterIndex = 2,
                     OverwritePrompt = true,
@@ -226,15 +226,15 @@ namespace SubYab
             if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
             {
                 System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-                // Falls back to setDefaultAddress only when Text is null.
+                // Opens at the folder shown, the saved one from the start.
                 folderBrowserDialog.SelectedPath = txtSavingAddress.Text ?? setDefaultAddress;
                 if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     // The trailing backslash marks the text as a folder.
                     txtSavingAddress.Text = folderBrowserDialog.SelectedPath + "\\";
+                    // Saved only when a folder was chosen, so cancelling keeps the saved one.
+                    Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Dalvovio\Subyab", true).SetValue("setDefaultAddress", txtSavingAddress.Text);
                 }
-                // Writes the current text to the registry even when the dialog was cancelled.
-                Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Dalvovio\Subyab", true).SetValue("setDefaultAddress", txtSavingAddress.Text);
             }
         }
     }
