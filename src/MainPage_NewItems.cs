@@ -99,8 +99,6 @@ namespace SubYab
 
 		private void BckwrkrLatest_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
-			// One bad image address throws UriFormatException, and the empty catch then drops the
-			// remaining movie rows.
 			this.Dispatcher.Invoke(() =>
 			{
 				try
@@ -133,10 +131,16 @@ namespace SubYab
 					listViewMovie.Items.Clear();
 					for (int i = 0; i < count; i++)
 					{
-						var ImageSource = new System.Windows.Media.Imaging.BitmapImage();
-						ImageSource.BeginInit();
-						ImageSource.UriSource = new Uri(newMovie[i][2]);
-						ImageSource.EndInit();
+						// A row whose image cell is not an absolute address is shown without a picture.
+						System.Windows.Media.Imaging.BitmapImage ImageSource = null;
+						Uri imageUri;
+						if (Uri.TryCreate(newMovie[i][2], UriKind.Absolute, out imageUri))
+						{
+							ImageSource = new System.Windows.Media.Imaging.BitmapImage();
+							ImageSource.BeginInit();
+							ImageSource.UriSource = imageUri;
+							ImageSource.EndInit();
+						}
 						LatestMovie newItem = new LatestMovie();
 						newItem.ImageSource = ImageSource;
 						newItem.Alternative = newMovie[i][0];

@@ -67,10 +67,11 @@ namespace SubYab
                         client.Encoding = System.Text.Encoding.UTF8;
                         client.BaseAddress = URL + HLink.ToString();
                         client.DownloadDataAsync(new Uri(URL + HLink.ToString()));
-                        // Removing the handler before adding it keeps one completion handler
-                        // however many downloads run.
+                        // Removing each handler before adding it keeps one of each however many
+                        // downloads run.
                         client.DownloadDataCompleted -= Client_DownloadDataCompleted;
                         client.DownloadDataCompleted += Client_DownloadDataCompleted;
+                        client.DownloadProgressChanged -= Client_DownloadProgressChanged;
                         client.DownloadProgressChanged += Client_DownloadProgressChanged;
                     }
                     else
@@ -100,6 +101,7 @@ namespace SubYab
                         client.DownloadDataAsync(new Uri(URL2 + HLink.ToString()));
                         client.DownloadDataCompleted -= Client_DownloadDataCompleted;
                         client.DownloadDataCompleted += Client_DownloadDataCompleted;
+                        client.DownloadProgressChanged -= Client_DownloadProgressChanged;
                         client.DownloadProgressChanged += Client_DownloadProgressChanged;
                     }
                     else
@@ -123,10 +125,15 @@ namespace SubYab
         }
 
         /// <summary>
-        /// Reading e.Result throws if the download failed or was cancelled.
+        /// A download that failed or was cancelled has no e.Result, so it is told and nothing is saved.
         /// </summary>
         private void Client_DownloadDataCompleted(object sender, System.Net.DownloadDataCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                this.Dispatcher.Invoke(() => WPFMessageBox.Show("دانلود نشد!", 200, 350));
+                return;
+            }
             bytes = e.Result;
             this.Dispatcher.Invoke(() =>
             {
