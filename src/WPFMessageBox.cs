@@ -19,23 +19,23 @@ namespace SubYab
         /// </summary>
         public static void Show(string msg, int height = 200, int width = 350)
         {
-            WPFMessageBox st1 = new WPFMessageBox();
-            ResourceDictionary _dict = (ResourceDictionary)System.Windows.Application.LoadComponent(new Uri("WPFMessageBoxStyle.xaml", UriKind.Relative));
-            Style st2 = (Style)(_dict)["MyBoxStyle"];
+            WPFMessageBox messageBox = new WPFMessageBox();
+            ResourceDictionary dictionary = (ResourceDictionary)System.Windows.Application.LoadComponent(new Uri("WPFMessageBoxStyle.xaml", UriKind.Relative));
+            Style style = (Style)dictionary["MyBoxStyle"];
 
-            st1.MessageText.TextAlignment = System.Windows.TextAlignment.Center;
-            st1.MessageText.TextWrapping = System.Windows.TextWrapping.Wrap;
-            st1.MessageText.FlowDirection = System.Windows.FlowDirection.RightToLeft;
-            st1.MessageText.Text = msg;
+            messageBox.MessageText.TextAlignment = System.Windows.TextAlignment.Center;
+            messageBox.MessageText.TextWrapping = System.Windows.TextWrapping.Wrap;
+            messageBox.MessageText.FlowDirection = System.Windows.FlowDirection.RightToLeft;
+            messageBox.MessageText.Text = msg;
             // Leaves room for the window frame and button: the defaults 200 x 350 give a 40 x 230
             // text area. A height below 160 gives a negative size, which WPF rejects.
-            st1.MessageText.Height = height - 160;
-            st1.MessageText.Width = width - 120;
+            messageBox.MessageText.Height = height - 160;
+            messageBox.MessageText.Width = width - 120;
 
 
             Window window = new Window
             {
-                Content = st1,
+                Content = messageBox,
                 Width = width,
                 Height = height,
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
@@ -43,10 +43,9 @@ namespace SubYab
                 WindowStyle = WindowStyle.SingleBorderWindow
             };
 
-            Window w = window;
-            w.Style = st2;
+            window.Style = style;
 
-            w.ShowDialog();
+            window.ShowDialog();
         }
 
         /// <summary>
