@@ -19,9 +19,9 @@ namespace SubYab
 
 
 		/// <summary>
-		/// Starts running on construction; its ticks retry the fetch through bck.
+		/// Starts running on construction; its ticks retry the fetch through FetchLatest.
 		/// </summary>
-		System.Timers.Timer Timea = new System.Timers.Timer()
+		System.Timers.Timer retryTimer = new System.Timers.Timer()
 		{
 			Enabled = true
 		};
@@ -61,8 +61,8 @@ namespace SubYab
 			bckwrkrLatest.DoWork += BckwrkrLatest_DoWork;
 			bckwrkrLatest.RunWorkerCompleted += BckwrkrLatest_RunWorkerCompleted;
 
-			Timea.Elapsed += Timer_Tick;
-			bck();
+			retryTimer.Elapsed += Timer_Tick;
+			FetchLatest();
 		}
 
 
@@ -85,7 +85,7 @@ namespace SubYab
 			}
 		}
 
-		public void bck()
+		public void FetchLatest()
 		{
 			// Fetches only when at least one list is enabled (some Cancel flag is false).
 			if (!(Cancel_0 && Cancel_1 && Cancel_2))
@@ -230,20 +230,20 @@ namespace SubYab
 				catch { }
 
 				// A successful page load stops the retry timer.
-				Timea.Stop();
+				retryTimer.Stop();
 			}
 			catch
 			{
 				// If the page cannot be loaded, the fetch is retried every 5 seconds until it
 				// succeeds.
-				Timea.Start();
-				Timea.Interval = 5000;
+				retryTimer.Start();
+				retryTimer.Interval = 5000;
 			}
 		}
 
 		private void Timer_Tick(object sender, EventArgs e)
 		{
-			bck();
+			FetchLatest();
 		}
 
 		/// <summary>
@@ -252,7 +252,7 @@ namespace SubYab
 		/// </summary>
 		public bool ActiveOrDeactive(System.Windows.Controls.CheckBox checkBox, System.Windows.Controls.TextBlock txtBlock, System.Windows.Controls.ListView lstViw)
 		{
-			Timea.Interval = 1000;
+			retryTimer.Interval = 1000;
 			if (checkBox.IsChecked == false)
 			{
 				txtBlock.Text = "غیرفعال";
@@ -260,7 +260,7 @@ namespace SubYab
 				checkBox.IsChecked = true;
 				lstViw.Visibility = System.Windows.Visibility.Hidden;
 				count++;
-				bck();
+				FetchLatest();
 				return true;
 			}
 			txtBlock.Text = "فعال";
@@ -268,7 +268,7 @@ namespace SubYab
 			checkBox.IsChecked = false;
 			lstViw.Visibility = System.Windows.Visibility.Visible;
 			count++;
-			bck();
+			FetchLatest();
 			return false;
 
 
