@@ -183,9 +183,9 @@ namespace SubYab
 					// loop.
 					newSubtitle.Clear();
 					Headline = "";
-					while ((Headline = doc.DocumentNode.SelectSingleNode("/html/body/table[1]/tr[" + numtit.ToString() + "]/td[1]").InnerText.ToString()) != "")
+					while ((Headline = doc.DocumentNode.SelectSingleNode("/html/body/table[1]/tr[" + numtit.ToString() + "]/td[1]").InnerText) != "")
 					{
-						string HLink = doc.DocumentNode.SelectSingleNode("/html/body/table[1]/tr[" + numtit.ToString() + "]/td[2]").InnerText.ToString();
+						string HLink = doc.DocumentNode.SelectSingleNode("/html/body/table[1]/tr[" + numtit.ToString() + "]/td[2]").InnerText;
 						newSubtitle.Add(new[] { Headline, HLink });
 
 						numtit++;
@@ -201,9 +201,9 @@ namespace SubYab
 					Headline = "";
 					// This comparison stays false, so only the exception for a missing row ends
 					// this loop; the rows read so far are kept.
-					while ((Headline = doc.DocumentNode.SelectSingleNode("/html/body/table[3]/tr[" + numtit2.ToString() + "]/td[1]").InnerText.ToString()) != null)
+					while ((Headline = doc.DocumentNode.SelectSingleNode("/html/body/table[3]/tr[" + numtit2.ToString() + "]/td[1]").InnerText) != null)
 					{
-						string HLink = doc.DocumentNode.SelectSingleNode("/html/body/table[3]/tr[" + numtit2.ToString() + "]/td[2]").InnerText.ToString();
+						string HLink = doc.DocumentNode.SelectSingleNode("/html/body/table[3]/tr[" + numtit2.ToString() + "]/td[2]").InnerText;
 						newTvShow.Add(new[] { Headline, HLink });
 
 						numtit2++;
@@ -219,10 +219,10 @@ namespace SubYab
 				{
 					newMovie.Clear();
 					Headline = "";
-					while ((Headline = doc.DocumentNode.SelectSingleNode("/html/body/table[2]/tr[" + numtit3.ToString() + "]/td[1]").InnerText.ToString()) != null)
+					while ((Headline = doc.DocumentNode.SelectSingleNode("/html/body/table[2]/tr[" + numtit3.ToString() + "]/td[1]").InnerText) != null)
 					{
-						string HLink = doc.DocumentNode.SelectSingleNode("/html/body/table[2]/tr[" + numtit3.ToString() + "]/td[2]").InnerText.ToString();
-						string HImage = doc.DocumentNode.SelectSingleNode("/html/body/table[2]/tr[" + numtit3.ToString() + "]/td[3]").InnerText.ToString();
+						string HLink = doc.DocumentNode.SelectSingleNode("/html/body/table[2]/tr[" + numtit3.ToString() + "]/td[2]").InnerText;
+						string HImage = doc.DocumentNode.SelectSingleNode("/html/body/table[2]/tr[" + numtit3.ToString() + "]/td[3]").InnerText;
 						newMovie.Add(new[] { Headline, HLink, HImage });
 						numtit3++;
 					}

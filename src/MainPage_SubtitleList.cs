@@ -65,8 +65,8 @@ namespace SubYab
                     if (HLink != "error")
                     {
                         client.Encoding = System.Text.Encoding.UTF8;
-                        client.BaseAddress = URL + HLink.ToString();
-                        client.DownloadDataAsync(new Uri(URL + HLink.ToString()));
+                        client.BaseAddress = URL + HLink;
+                        client.DownloadDataAsync(new Uri(URL + HLink));
                         // Removing each handler before adding it keeps one of each however many
                         // downloads run.
                         client.DownloadDataCompleted -= Client_DownloadDataCompleted;
@@ -97,8 +97,8 @@ namespace SubYab
                     if (HLink != "error")
                     {
                         client.Encoding = System.Text.Encoding.UTF8;
-                        client.BaseAddress = URL2 + HLink.ToString();
-                        client.DownloadDataAsync(new Uri(URL2 + HLink.ToString()));
+                        client.BaseAddress = URL2 + HLink;
+                        client.DownloadDataAsync(new Uri(URL2 + HLink));
                         client.DownloadDataCompleted -= Client_DownloadDataCompleted;
                         client.DownloadDataCompleted += Client_DownloadDataCompleted;
                         client.DownloadProgressChanged -= Client_DownloadProgressChanged;
